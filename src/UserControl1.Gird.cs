@@ -18,7 +18,6 @@ using ExcelDataReader;
 using KGIS.Framework.AE;
 using KGIS.Framework.AE.Enum;
 using KGIS.Framework.AE.GPHelper;
-using KGIS.Framework.Core.Services;
 using KGIS.Framework.DBOperator;
 using KGIS.Framework.Platform.Helper;
 using KGIS.Framework.ThreadManager;

@@ -25,7 +25,6 @@ using ESRI.ArcGIS.Geometry;
 using KGIS.Framework.AE;
 using KGIS.Framework.AE.Enum;
 using KGIS.Framework.AE.GPHelper;
-using KGIS.Framework.Core.Services;
 using KGIS.Framework.DBOperator;
 using KGIS.Framework.Platform.Helper;
 using KGIS.Framework.ThreadManager;

@@ -1,9 +1,6 @@
 using Aspose.Cells;
-using Aspose.Cells.Drawing;
 using ExcelDataReader;
 using KGIS.Framework.DBOperator;
-using KGIS.Framework.DBOperator.Table;
-using KGIS.Framework.Platform;
 using KGIS.Framework.Utils.ExtensionMethod;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.Formula;
@@ -264,7 +261,7 @@ namespace WpfApp1.Helper
                         {
                             //2.1、计算单元格的值
 
-                            ICellValue cellValue = e.Evaluate(item);
+                            CellValue cellValue = e.Evaluate(item);
                             // After evaluation, a cell that held a formula reports the type of its
                             // result. Only numeric results are stored as numbers.
                             if (cellValue == null)
