@@ -1,0 +1,67 @@
+using System.IO;
+using Aspose.Cells;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
+using WpfApp1.Helper;
+using Xunit;
+
+namespace WpfApp1.Tests
+{
+    /// <summary>
+    /// CellHelper.Calculate on a sheet holding A1 = 1.111, B1 = 2.222, C1 = 3.333, A2 = 4, A3 = 5
+    /// and the formula in A5, whose cached result is 7.
+    /// </summary>
+    public class CellHelperTests
+    {
+        [Theory]
+        [InlineData("SUM(A1:C1)", 6.67)]   // a row range
+        [InlineData("SUM(A1:A3)", 10.11)]  // a column range
+        [InlineData("SUM(A1,C1)", 4.44)]   // single cells
+        [InlineData("SUM(A1:B2)", 0)]      // several rows and columns add nothing
+        [InlineData("A1+C1-B1", 2.22)]     // plus and minus, left to right
+        public void ReadableFormulaBecomesItsRoundedValue(string formula, double expected)
+        {
+            Cell cell = FormulaCell(formula);
+
+            Assert.Equal(expected, (double)cell.Calculate(), 6);
+            Assert.False(cell.IsFormula);
+            Assert.Equal(expected, (double)cell.Value, 6);
+        }
+
+        [Fact]
+        public void UnreadableFormulaKeepsTheCellsValue()
+        {
+            Cell cell = FormulaCell("-A1+B1");
+
+            Assert.Equal(7.0, cell.Calculate());
+            Assert.True(cell.IsFormula);
+        }
+
+        private static Cell FormulaCell(string formula)
+        {
+            XSSFWorkbook workbook = new XSSFWorkbook();
+            ISheet sheet = workbook.CreateSheet("Sheet1");
+            IRow first = sheet.CreateRow(0);
+            first.CreateCell(0).SetCellValue(1.111);
+            first.CreateCell(1).SetCellValue(2.222);
+            first.CreateCell(2).SetCellValue(3.333);
+            sheet.CreateRow(1).CreateCell(0).SetCellValue(4);
+            sheet.CreateRow(2).CreateCell(0).SetCellValue(5);
+            ICell cell = sheet.CreateRow(4).CreateCell(0);
+            cell.SetCellFormula(formula);
+            cell.SetCellValue(7);
+
+            string path = Path.GetTempFileName();
+            try
+            {
+                using (FileStream stream = File.Create(path))
+                    workbook.Write(stream);
+                return new Workbook(path).Worksheets[0].Cells[4, 0];
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
