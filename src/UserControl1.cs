@@ -69,6 +69,7 @@ namespace WpfApp1
 
             RelatedCombox.DisplayMember = "Descriction";
             RelatedCombox.ItemsSource = list;
+            list.Where(t => t.IsChecked).ToList().ForEach(RelatedCombox.SelectedItems.Add);
 
         }
         private void SelectBGTB_Click(object sender, RoutedEventArgs e)
@@ -629,7 +630,7 @@ namespace WpfApp1
                         // Runs on the UI thread and may return null when the county has no change
                         // features; ExecuteBG then returns at once and ComplateCallBack leaves the
                         // status as is.
-                        param = InitData(threadParm);
+                        param = DLTBGXGC.IsChecked == true ? InitData_DLTBGXGC(threadParm) : DLTBGX.IsChecked == true ? InitData_DLTBGX(threadParm) : InitData(threadParm);
                         item.Prompt = "正在分析……";
                         ThreadManager.Instance.QueueUserWorkItem(ExecuteBG, param, ComplateCallBack, 10000);
                         Count++;
@@ -873,14 +874,11 @@ namespace WpfApp1
                 {
                     bgfwFeatureClass = temptBGDBworkSpace.OpenFeatureClass("DLTBBG").FeatureClass;
 
-                    // This filter is overwritten on the next line, so only the county filter is
-                    // applied here.
                     if (overlap.IsChecked == false)
                         iQueryFilter.WhereClause = "sdxz = '3' and nodeid in(" + rows.Substring(0, rows.Length - 1) + ") and xzqdm='" + EscapeQuote(ae.XZQDM) + "' ";
                     else
                         iQueryFilter.WhereClause = "1=1";
 
-                    iQueryFilter.WhereClause = "xzqdm='" + EscapeQuote(ae.XZQDM) + "' ";
                     BGFWFcToFc_0813(dlbl_FeatureClass, bgfwFeatureClass, iQueryFilter);
 
                     // No features for this county means no project is created.
@@ -1572,7 +1570,7 @@ namespace WpfApp1
                          select
                         case 
                         when bgq = '0303' then '71' || '-' || BGMJ
-                        when bgq = '0304' then '70' || '-' || BGMJ
+                        when bgq = '0304' then '72' || '-' || BGMJ
                         when bgq = '0306' then '73' || '-' || BGMJ
                         when bgq = '0402' then '74' || '-' || BGMJ
                         when bgq = '0101' then '76' || '-' || BGMJ
