@@ -735,7 +735,7 @@ namespace WpfApp1
 
                 IWorkspaceFactory pFWorkSpaceFactory3 = new ShapefileWorkspaceFactoryClass();
 
-                iWorkSpace_dltb = pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
+                iWorkSpace_dltb = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParengFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
                 IFeatureWorkspace pFWks2 = iWorkSpace_dltb as IFeatureWorkspace;
 
                 dlbl_FeatureClass = pFWks2.OpenFeatureClass(ae.FileName.Replace(".shp", ""));
@@ -1033,7 +1033,7 @@ namespace WpfApp1
 
                 IWorkspaceFactory pFWorkSpaceFactory3 = new ShapefileWorkspaceFactoryClass();
 
-                iWorkSpace_dltb = pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
+                iWorkSpace_dltb = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParengFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
                 IFeatureWorkspace pFWks2 = iWorkSpace_dltb as IFeatureWorkspace;
 
                 dlbl_FeatureClass = pFWks2.OpenFeatureClass(ae.FileName.Replace(".shp", ""));
@@ -1172,7 +1172,7 @@ namespace WpfApp1
 
                 IWorkspaceFactory pFWorkSpaceFactory3 = new ShapefileWorkspaceFactoryClass();
 
-                iWorkSpace_dltb = pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
+                iWorkSpace_dltb = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParengFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
                 IFeatureWorkspace pFWks2 = iWorkSpace_dltb as IFeatureWorkspace;
 
                 dlbl_FeatureClass = pFWks2.OpenFeatureClass(ae.FileName.Replace(".shp", ""));
