@@ -68,9 +68,8 @@ namespace WpfApp1.Helper
                             {
                                 var temp = cells.CreateRange(cellArray[0], cellArray[1]).ExportDataTable();
 
-                                // Only a single row, a single column or a single cell is added up.
-                                // A range that covers several rows and several columns adds
-                                // nothing to the result.
+                                // A single row, a single column, a single cell or a block of
+                                // several rows and columns is added up.
                                 if (temp.Rows.Count == 1 && temp.Columns.Count > 1)
                                 {
                                     for (int j = 0; j < temp.Columns.Count; j++)
@@ -88,6 +87,16 @@ namespace WpfApp1.Helper
                                 else if (temp.Rows.Count == 1 && temp.Columns.Count == 1)
                                 {
                                     result += temp.Rows[0][0].ToDouble();
+                                }
+                                else if (temp.Rows.Count > 1 && temp.Columns.Count > 1)
+                                {
+                                    for (int k = 0; k < temp.Rows.Count; k++)
+                                    {
+                                        for (int j = 0; j < temp.Columns.Count; j++)
+                                        {
+                                            result += temp.Rows[k][j].ToDouble();
+                                        }
+                                    }
                                 }
 
                                 temp.Clear();
@@ -141,10 +150,15 @@ namespace WpfApp1.Helper
                             }
                         }
                     }
+                    else
+                    {
+                        // A formula with neither SUM nor plus or minus is not evaluated here: the
+                        // cell keeps it and its value is returned.
+                        return cell.Value.ToDouble();
+                    }
 
                     // The result is written back into the cell, rounded to two places, so the cell
-                    // no longer holds a formula. A formula with neither SUM nor plus or minus gets
-                    // 0 here.
+                    // no longer holds a formula.
                     cell.Value = result.ToDouble(2);
                 }
                 else
@@ -196,17 +210,17 @@ namespace WpfApp1.Helper
 
                 foreach (Cell c in cells)
                 {
-                    if (c.IsFormula)
+                    if (c.IsFormula && kvs.ContainsKey(c.Name))
                     {
-                        // Formula cells whose address was not read as numeric get 0, the default
-                        // for double, because FirstOrDefault finds no match. After this loop the
-                        // workbook holds fixed values in place of those formulas.
+                        // Only formula cells whose address was read as numeric are replaced; a
+                        // formula giving text, a boolean or an error stays. After this loop the
+                        // workbook holds fixed values in place of the numeric formulas.
                         c.Value = kvs.Where(p => p.Key == c.Name).Select(p => p.Value).FirstOrDefault();
                     }
                 }
 
                 // The workbook is saved back to the same path it was loaded from, so the original
-                // formulas are lost.
+                // numeric formulas are lost.
                 workbook.Save(strFileName);
             }
             catch (Exception ex)
@@ -240,9 +254,8 @@ namespace WpfApp1.Helper
 
                     ISheet sheet = workbook.GetSheetAt(0);
 
-                    // The XSSF evaluator is used on whatever workbook the factory returns. This
-                    // expects an xlsx file.
-                    XSSFFormulaEvaluator e = new XSSFFormulaEvaluator(workbook);
+                    // The workbook's own evaluator, so an xls file is read as well as an xlsx one.
+                    IFormulaEvaluator e = workbook.GetCreationHelper().CreateFormulaEvaluator();
 
                     // LastRowNum is a zero-based index, so the bound adds one to include the last
                     // row. Missing rows come back as null and are skipped.

@@ -1,5 +1,6 @@
 using System.IO;
 using Aspose.Cells;
+using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using WpfApp1.Helper;
@@ -17,7 +18,7 @@ namespace WpfApp1.Tests
         [InlineData("SUM(A1:C1)", 6.67)]   // a row range
         [InlineData("SUM(A1:A3)", 10.11)]  // a column range
         [InlineData("SUM(A1,C1)", 4.44)]   // single cells
-        [InlineData("SUM(A1:B2)", 0)]      // several rows and columns add nothing
+        [InlineData("SUM(A1:B2)", 7.33)]   // several rows and columns
         [InlineData("A1+C1-B1", 2.22)]     // plus and minus, left to right
         public void ReadableFormulaBecomesItsRoundedValue(string formula, double expected)
         {
@@ -28,13 +29,65 @@ namespace WpfApp1.Tests
             Assert.Equal(expected, (double)cell.Value, 6);
         }
 
-        [Fact]
-        public void UnreadableFormulaKeepsTheCellsValue()
+        [Theory]
+        [InlineData("-A1+B1")] // plus and minus that are not between addresses
+        [InlineData("A1*B1")]  // neither SUM nor plus or minus
+        public void UnreadableFormulaKeepsTheCellsValue(string formula)
         {
-            Cell cell = FormulaCell("-A1+B1");
+            Cell cell = FormulaCell(formula);
 
             Assert.Equal(7.0, cell.Calculate());
             Assert.True(cell.IsFormula);
+        }
+
+        [Fact]
+        public void ImportFixesNumericFormulasAndKeepsTheOthers()
+        {
+            XSSFWorkbook workbook = new XSSFWorkbook();
+            IRow row = workbook.CreateSheet("Sheet1").CreateRow(0);
+            row.CreateCell(0).SetCellValue(2);
+            row.CreateCell(1).SetCellFormula("A1*3");
+            row.CreateCell(2).SetCellFormula("IF(A1>1,\"big\",\"small\")");
+            row.GetCell(2).SetCellValue("big");
+            string path = Path.GetTempFileName();
+            try
+            {
+                using (FileStream stream = File.Create(path))
+                    workbook.Write(stream);
+
+                CellHelper.Import(path);
+
+                using (FileStream stream = File.OpenRead(path))
+                    row = new XSSFWorkbook(stream).GetSheetAt(0).GetRow(0);
+                Assert.Equal(CellType.Numeric, row.GetCell(1).CellType);
+                Assert.Equal(6.0, row.GetCell(1).NumericCellValue);
+                Assert.Equal("big", row.GetCell(2).StringCellValue);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void OldFormatWorkbookIsEvaluated()
+        {
+            HSSFWorkbook workbook = new HSSFWorkbook();
+            IRow row = workbook.CreateSheet("Sheet1").CreateRow(0);
+            row.CreateCell(0).SetCellValue(2);
+            row.CreateCell(1).SetCellFormula("A1*3");
+            string path = Path.GetTempFileName();
+            try
+            {
+                using (FileStream stream = File.Create(path))
+                    workbook.Write(stream);
+
+                Assert.Equal(6.0, CellHelper.GetKeyValuePairs(path)["B1"]);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         private static Cell FormulaCell(string formula)
