@@ -246,6 +246,8 @@ namespace WpfApp1
                             featureBuff.set_Value(TDLYbg_zzsx_1, val);
                         else if (hfsx > 0)
                             featureBuff.set_Value(TDLYbg_zzsx_1, sourceFeature.get_Value(hfsx));
+                        else
+                            featureBuff.set_Value(TDLYbg_zzsx_1, DBNull.Value);
 
                         if (czcsxm > 0)
                         {
@@ -273,6 +275,8 @@ namespace WpfApp1
             {
                 if (tempFeatureCursor != null)
                     Marshal.ReleaseComObject(tempFeatureCursor);
+                if (sourceFeatureCursor != null)
+                    Marshal.ReleaseComObject(sourceFeatureCursor);
             }
         }
         #endregion
@@ -332,11 +336,14 @@ namespace WpfApp1
                     {
                         TBLXConvert tblxConvert = tblxConvertColl.FirstOrDefault(x => x.FieldValue == tblx_val);
 
-                        // When no mapping matches, dlbm keeps the value from the previous feature
-                        // because the buffer is reused.
+                        // When no mapping matches, dlbm is cleared, as the buffer is reused.
                         if (tblxConvert != null)
                         {
                             featureBuff.set_Value(tdlybg_dlbm, tblxConvert.DLBM);
+                        }
+                        else
+                        {
+                            featureBuff.set_Value(tdlybg_dlbm, DBNull.Value);
                         }
                     }
 
@@ -358,6 +365,8 @@ namespace WpfApp1
             {
                 if (tempFeatureCursor != null)
                     Marshal.ReleaseComObject(tempFeatureCursor);
+                if (sourceFeatureCursor != null)
+                    Marshal.ReleaseComObject(sourceFeatureCursor);
             }
         }
 
@@ -456,6 +465,8 @@ namespace WpfApp1
                     Marshal.ReleaseComObject(tempFeatureCursor);
                 if (sourceFeature != null)
                     Marshal.ReleaseComObject(sourceFeature);
+                if (sourceFeatureCursor != null)
+                    Marshal.ReleaseComObject(sourceFeatureCursor);
             }
         }
     }

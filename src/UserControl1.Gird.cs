@@ -68,6 +68,8 @@ namespace WpfApp1
                 IFieldsEdit fieldsEdit = (IFieldsEdit)toFields;
 
                 List<string> fieldNameList = new List<string>();
+                // Shortened target name -> index of its source field.
+                Dictionary<string, int> renamedFields = new Dictionary<string, int>();
                 //添加属性字段
                 for (int i = 0; i < pSourceFeatureClass.Fields.FieldCount; i++)
                 {
@@ -120,6 +122,7 @@ namespace WpfApp1
                             }
 
                             tempFieldEdit.Name_2 = rename;
+                            renamedFields.Add(rename, i);
                         }
                         else
                         {
@@ -147,8 +150,10 @@ namespace WpfApp1
 
                 Dictionary<int, int> toTargetFields = new Dictionary<int, int>();
                 // Passes isGetRequired as true, so required but editable source fields are matched
-                // too; truncated names only match when the source has the same short name.
+                // too; truncated names are then matched to the source fields they came from.
                 GetMatchFieldsDirectory(pSourceFeatureClass, pFeatureClassTo, ref toTargetFields, true);//获取目标要素类与源要素类的匹配字段
+                foreach (KeyValuePair<string, int> renamed in renamedFields)
+                    toTargetFields[pFeatureClassTo.FindField(renamed.Key)] = renamed.Value;
                 IFeatureBuffer targetFeatureBuffer = pFeatureClassTo.CreateFeatureBuffer();
                 IFeature sourceFeature = null;
                 while ((sourceFeature = pFeatureCursor.NextFeature()) != null)
@@ -241,8 +246,8 @@ namespace WpfApp1
 
                         if (sourceField.Required == false && sourceField.Editable == true)
                         {
-                            // Dictionary.Add throws when the same target index is added twice,
-                            // e.g. a field named OIDCOPY that also matched by name.
+                            // A field named OIDCOPY that also matched by name is mapped to the
+                            // object id below.
                             dicMatchFields.Add(i, sourceFieldIndex);
                         }
                         else if (isGetRequired == true)
@@ -255,7 +260,7 @@ namespace WpfApp1
                 //添加OID和原始OID列表的匹配，由于原始OID这里命名固定为：OIDCOPY，这里暂时无法改进类型库工具，否则源要素类对应的属性名无法抓取
                 if (targetField.Name.Equals("OIDCOPY", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    dicMatchFields.Add(i, pSourceClass.FindField(pSourceClass.OIDFieldName));
+                    dicMatchFields[i] = pSourceClass.FindField(pSourceClass.OIDFieldName);
                 }
             }
         }

@@ -222,9 +222,12 @@ namespace WpfApp1
                 //获取shp文件
                 string[] allfiles = Directory.GetFiles(bgfwpath.Text, "*.shp", SearchOption.AllDirectories);
                 FullNameParemer.AddRange(allfiles);
-                // Returning here leaves the loading panel open because the close call is only on
-                // the later paths.
-                if (allfiles.Length == 0) return;
+                if (allfiles.Length == 0)
+                {
+                    LoadingHelper.CloseLoading(this);
+                    MessageHelper.ShowTips("未找到shp文件.");
+                    return;
+                }
 
                 //工作空间
                 FileInfo fi = new FileInfo(FullNameParemer[0]);

@@ -1003,6 +1003,8 @@ namespace WpfApp1
                     BGworkSpace.CloseWorkspace(true);
                 if (zldb_iWorkSpaceAPI != null)
                     zldb_iWorkSpaceAPI.CloseWorkspace(true);
+                if (temptBGDBworkSpace != null)
+                    temptBGDBworkSpace.CloseWorkspace(true);
 
             }
         }
@@ -1771,6 +1773,7 @@ namespace WpfApp1
                     object strLayerValue = enumeratorAssociateID.Current;
                     uniqueValues.Add(strLayerValue.ToString());
                 }
+                Marshal.ReleaseComObject(featureCursor);
 
                 uniqueValues.Sort();
                 return uniqueValues;

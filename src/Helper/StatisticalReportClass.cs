@@ -296,10 +296,11 @@ select case when BGQCZCSXM='空' then BGQDLBM else BGQCZCSXM end bgq,case when B
             }
             catch (Exception ex)
             {
-                // Errors are only logged, so the caller cannot tell a failed import from a
-                // successful one.
+                // Errors are logged and passed on, so the caller does not export from a dropped
+                // or empty table.
                 LogAPI.Debug("读取Excel数据错误(成果输出)：" + ex.Message);
                 LogAPI.Debug("读取Excel数据错误(成果输出)：" + ex.StackTrace);
+                throw ex;
             }
             finally
             {

@@ -44,19 +44,15 @@ namespace WpfApp1.Tests
         public void ImportFixesNumericFormulasAndKeepsTheOthers()
         {
             XSSFWorkbook workbook = new XSSFWorkbook();
-            IRow row = workbook.CreateSheet("Sheet1").CreateRow(0);
-            row.CreateCell(0).SetCellValue(2);
-            row.CreateCell(1).SetCellFormula("A1*3");
-            row.CreateCell(2).SetCellFormula("IF(A1>1,\"big\",\"small\")");
-            row.GetCell(2).SetCellValue("big");
-            string path = Path.GetTempFileName();
+            ICell text = FirstRow(workbook).CreateCell(2);
+            text.SetCellFormula("IF(A1>1,\"big\",\"small\")");
+            text.SetCellValue("big");
+            string path = Write(workbook);
             try
             {
-                using (FileStream stream = File.Create(path))
-                    workbook.Write(stream);
-
                 CellHelper.Import(path);
 
+                IRow row;
                 using (FileStream stream = File.OpenRead(path))
                     row = new XSSFWorkbook(stream).GetSheetAt(0).GetRow(0);
                 Assert.Equal(CellType.Numeric, row.GetCell(1).CellType);
@@ -73,21 +69,33 @@ namespace WpfApp1.Tests
         public void OldFormatWorkbookIsEvaluated()
         {
             HSSFWorkbook workbook = new HSSFWorkbook();
-            IRow row = workbook.CreateSheet("Sheet1").CreateRow(0);
-            row.CreateCell(0).SetCellValue(2);
-            row.CreateCell(1).SetCellFormula("A1*3");
-            string path = Path.GetTempFileName();
+            FirstRow(workbook);
+            string path = Write(workbook);
             try
             {
-                using (FileStream stream = File.Create(path))
-                    workbook.Write(stream);
-
                 Assert.Equal(6.0, CellHelper.GetKeyValuePairs(path)["B1"]);
             }
             finally
             {
                 File.Delete(path);
             }
+        }
+
+        /// <summary>A new sheet's first row: A1 = 2 and the formula A1*3 in B1.</summary>
+        private static IRow FirstRow(IWorkbook workbook)
+        {
+            IRow row = workbook.CreateSheet("Sheet1").CreateRow(0);
+            row.CreateCell(0).SetCellValue(2);
+            row.CreateCell(1).SetCellFormula("A1*3");
+            return row;
+        }
+
+        private static string Write(IWorkbook workbook)
+        {
+            string path = Path.GetTempFileName();
+            using (FileStream stream = File.Create(path))
+                workbook.Write(stream);
+            return path;
         }
 
         private static Cell FormulaCell(string formula)
@@ -104,11 +112,9 @@ namespace WpfApp1.Tests
             cell.SetCellFormula(formula);
             cell.SetCellValue(7);
 
-            string path = Path.GetTempFileName();
+            string path = Write(workbook);
             try
             {
-                using (FileStream stream = File.Create(path))
-                    workbook.Write(stream);
                 return new Workbook(path).Worksheets[0].Cells[4, 0];
             }
             finally
