@@ -384,15 +384,13 @@ namespace WpfApp1
                 if (sourceFeatureClass == null || targetFeatureClass == null)
                     return false;
                 //只写入以下字段
-                List<string> noWriteFields = new List<string>() { "DLBM", "GDLX", "ZZSXDM" };
+                List<string> writeFields = new List<string>() { "DLBM", "GDLX", "ZZSXDM" };
                 //存储写入的字段
                 Dictionary<int, int> setFieldDictionary = new Dictionary<int, int>();
                 for (int setFieldIndex = 0; setFieldIndex < targetFeatureClass.Fields.FieldCount; setFieldIndex++)
                 {
                     IField tempField = targetFeatureClass.Fields.Field[setFieldIndex];
-                    // Despite its name, noWriteFields lists the only fields that are copied; every
-                    // other target field is skipped.
-                    if ((tempField.Name == targetFeatureClass.ShapeFieldName || tempField.Name.Contains(targetFeatureClass.ShapeFieldName) || tempField.Name == targetFeatureClass.OIDFieldName || !tempField.Editable) || !noWriteFields.Contains(tempField.Name))
+                    if ((tempField.Name == targetFeatureClass.ShapeFieldName || tempField.Name.Contains(targetFeatureClass.ShapeFieldName) || tempField.Name == targetFeatureClass.OIDFieldName || !tempField.Editable) || !writeFields.Contains(tempField.Name))
                         continue;
                     int fieldIndex = sourceFeatureClass.Fields.FindField(tempField.Name);
                     if (fieldIndex > 0)

@@ -42,7 +42,7 @@ namespace WpfApp1
             FileInfo fi = null;
             IFeatureClass bgfwFeatureClass = null;//变更范围图斑要素类
             IFeatureLayer pLayer = null;//擦除结果图层
-            IFeatureLayer ssjdrly1 = null;
+            IFeatureLayer afterTreatmentLayer = null;
 
             string afterTreatmentFolder = string.Empty;
 
@@ -159,7 +159,7 @@ namespace WpfApp1
                         IsGetOutPutFeature = true,
                         GPType = EnumGPType.DissolveGeo
                     };
-                    GPHelper.Instance.ExeGPForProces(gpParam, ref ssjdrly1);
+                    GPHelper.Instance.ExeGPForProces(gpParam, ref afterTreatmentLayer);
 
 
                 }
@@ -204,7 +204,7 @@ namespace WpfApp1
         /// </summary>
         private void btn_FG_Click(object sender, RoutedEventArgs e)
         {
-            IWorkspace iWorkSpace_dltb = null;
+            IWorkspace iWorkSpace_bgfw = null;
             IFeatureClass dlbl_FeatureClass = null;
 
             try
@@ -234,8 +234,8 @@ namespace WpfApp1
                 IWorkspaceFactory pFWorkSpaceFactory = new ShapefileWorkspaceFactoryClass();
                 IWorkspace ipWorkspace;
                 ipWorkspace = pFWorkSpaceFactory.OpenFromFile(fi.DirectoryName, 0);
-                iWorkSpace_dltb = ipWorkspace;
-                dlbl_FeatureClass = (iWorkSpace_dltb as IFeatureWorkspace).OpenFeatureClass(fi.Name.Replace(".shp", ""));
+                iWorkSpace_bgfw = ipWorkspace;
+                dlbl_FeatureClass = (iWorkSpace_bgfw as IFeatureWorkspace).OpenFeatureClass(fi.Name.Replace(".shp", ""));
                 if (dlbl_FeatureClass == null) return;
 
                 foreach (AnalysisExport ae in ListData)

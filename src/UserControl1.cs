@@ -240,9 +240,9 @@ namespace WpfApp1
                 {
                     try
                     {
-                        FileInfo aa = new FileInfo(FullNameParemer[0]);
+                        FileInfo summaryFile = new FileInfo(FullNameParemer[0]);
 
-                        using (var stream = File.Open((aa as FileInfo).FullName, FileMode.Open, FileAccess.Read))
+                        using (var stream = File.Open(summaryFile.FullName, FileMode.Open, FileAccess.Read))
                         {
                             using (IExcelDataReader reader = ExcelReaderFactory.CreateReader(stream))
                             {
@@ -260,8 +260,8 @@ namespace WpfApp1
 
                                         if (r != null && r.Length != 0)
                                         {
-                                            ad.JCSJExcelName = aa.Name;
-                                            ad.JCSJExcelPath = aa.FullName;
+                                            ad.JCSJExcelName = summaryFile.Name;
+                                            ad.JCSJExcelPath = summaryFile.FullName;
                                         }
                                     }
                                 }
@@ -402,9 +402,9 @@ namespace WpfApp1
                 {
                     try
                     {
-                        FileInfo aa = new FileInfo(FullNameParemer[0]);
+                        FileInfo summaryFile = new FileInfo(FullNameParemer[0]);
 
-                        using (var stream = File.Open((aa as FileInfo).FullName, FileMode.Open, FileAccess.Read))
+                        using (var stream = File.Open(summaryFile.FullName, FileMode.Open, FileAccess.Read))
                         {
                             using (IExcelDataReader reader = ExcelReaderFactory.CreateReader(stream))
                             {
@@ -419,8 +419,8 @@ namespace WpfApp1
 
                                         if (r!=null&&r.Length!=0)
                                         {
-                                            ad.JCSJExcelName = aa.Name;
-                                            ad.JCSJExcelPath = aa.FullName;
+                                            ad.JCSJExcelName = summaryFile.Name;
+                                            ad.JCSJExcelPath = summaryFile.FullName;
                                         }
                                     }
                                 }
@@ -710,9 +710,9 @@ namespace WpfApp1
         {
             IFeatureClass RelatedFeatureClass = null;//变更库中的变更图斑
             IFeatureClass bgfwFeatureClass = null;//临时库中的变更图斑
-            IFeatureLayer bgfw_FeatureLayer = null;//检查数据成果库地类图斑图层
+            IFeatureLayer dltb_FeatureLayer = null;//检查数据成果库地类图斑图层
             IFeatureClass dlbl_FeatureClass = null;
-            IWorkspace iWorkSpace_dltb = null;
+            IWorkspace iWorkSpace_bgfw = null;
             IWorkspaceAPI dltb_iWorkSpaceAPI = null;//检查数据成果库工作空间
             IWorkspaceAPI BGworkSpace = null;
             IWorkspaceAPI temptBGDBworkSpace = null;
@@ -735,8 +735,8 @@ namespace WpfApp1
 
                 IWorkspaceFactory pFWorkSpaceFactory3 = new ShapefileWorkspaceFactoryClass();
 
-                iWorkSpace_dltb = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParengFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
-                IFeatureWorkspace pFWks2 = iWorkSpace_dltb as IFeatureWorkspace;
+                iWorkSpace_bgfw = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParengFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
+                IFeatureWorkspace pFWks2 = iWorkSpace_bgfw as IFeatureWorkspace;
 
                 dlbl_FeatureClass = pFWks2.OpenFeatureClass(ae.FileName.Replace(".shp", ""));
 
@@ -765,7 +765,7 @@ namespace WpfApp1
 
                 
                 dltb_iWorkSpaceAPI = new WorkspaceAPI(ae.JCSJPath, WorkspaceTypeEnum.ESRIFILEGDB, true);
-                bgfw_FeatureLayer = new FeatureLayerClass { FeatureClass = dltb_iWorkSpaceAPI.OpenFeatureClass("DLTB").FeatureClass };
+                dltb_FeatureLayer = new FeatureLayerClass { FeatureClass = dltb_iWorkSpaceAPI.OpenFeatureClass("DLTB").FeatureClass };
                 DirectoryCopy(SysAppPath.GetCurrentAppPath() + "Template\\" + "BGDB.gdb", ExportPrivewTempFileFolder);
             
                 string BgdglPath = System.IO.Path.Combine(ExportPrivewTempFileFolder, "BGDB.gdb");
@@ -773,7 +773,7 @@ namespace WpfApp1
                 BGworkSpace = new WorkspaceAPI(BgdglPath, WorkspaceTypeEnum.ESRIFILEGDB, true);
 
                 //投影和容差设置
-                GeoDBAPI.SetGeoDatasetSpatialReference(BGworkSpace.CurrentWorkspace, (bgfw_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
+                GeoDBAPI.SetGeoDatasetSpatialReference(BGworkSpace.CurrentWorkspace, (dltb_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
 
                 DirectoryCopy(SysAppPath.GetCurrentAppPath() + "Template\\" + "ZLDB.gdb", ExportPrivewTempFileFolder);
                 string ZLDBPath = System.IO.Path.Combine(ExportPrivewTempFileFolder, "ZLDB.gdb");
@@ -783,7 +783,7 @@ namespace WpfApp1
                 zldb_iWorkSpaceAPI = new WorkspaceAPI(ZLDBPath, WorkspaceTypeEnum.ESRIFILEGDB, true);
 
                 //投影和容差设置
-                GeoDBAPI.SetGeoDatasetSpatialReference(zldb_iWorkSpaceAPI.CurrentWorkspace, (bgfw_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
+                GeoDBAPI.SetGeoDatasetSpatialReference(zldb_iWorkSpaceAPI.CurrentWorkspace, (dltb_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
 
                 // DirectoryCopy returns false for a file path, so the File.Copy below is what
                 // actually places BGTJ.sqlite.
@@ -810,7 +810,7 @@ namespace WpfApp1
                 temptBGDBworkSpace = new WorkspaceAPI(temptBGDB, WorkspaceTypeEnum.ESRIFILEGDB, true);
 
                 //投影和容差设置
-                GeoDBAPI.SetGeoDatasetSpatialReference(temptBGDBworkSpace.CurrentWorkspace, (bgfw_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
+                GeoDBAPI.SetGeoDatasetSpatialReference(temptBGDBworkSpace.CurrentWorkspace, (dltb_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
 
                 #endregion
 
@@ -821,9 +821,9 @@ namespace WpfApp1
                 //是否导出重叠数据创建临时图层
                 if (overlap.IsChecked == true)
                 {
-                    IFeatureClassAPI createTempFeatureClass1 = temptBGDBworkSpace.CreateFeatureClass("sjdrly1", tempFeatureClass.FeatureClass.FeatureDataset, (bgfw_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, esriGeometryType.esriGeometryPolygon, dlbl_FeatureClass.Fields);
+                    IFeatureClassAPI createTempFeatureClass1 = temptBGDBworkSpace.CreateFeatureClass("sjdrly1", tempFeatureClass.FeatureClass.FeatureDataset, (dltb_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, esriGeometryType.esriGeometryPolygon, dlbl_FeatureClass.Fields);
 
-                    IFeatureClassAPI createTempFeatureClass2 = temptBGDBworkSpace.CreateFeatureClass("sjdrly2", tempFeatureClass.FeatureClass.FeatureDataset, (bgfw_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, esriGeometryType.esriGeometryPolygon, dlbl_FeatureClass.Fields);
+                    IFeatureClassAPI createTempFeatureClass2 = temptBGDBworkSpace.CreateFeatureClass("sjdrly2", tempFeatureClass.FeatureClass.FeatureDataset, (dltb_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, esriGeometryType.esriGeometryPolygon, dlbl_FeatureClass.Fields);
 
                     IFeatureClassAPI jcsjdlbl = new FeatureClassAPI(dlbl_FeatureClass);//变更范围图斑要素类API
 
@@ -989,10 +989,10 @@ namespace WpfApp1
                     Marshal.ReleaseComObject(RelatedFeatureClass);
                 if (bgfwFeatureLayer != null)
                     Marshal.ReleaseComObject(bgfwFeatureLayer);
-                if (bgfw_FeatureLayer != null)
-                    Marshal.ReleaseComObject(bgfw_FeatureLayer);
-                if (iWorkSpace_dltb != null)
-                    Marshal.ReleaseComObject(iWorkSpace_dltb);
+                if (dltb_FeatureLayer != null)
+                    Marshal.ReleaseComObject(dltb_FeatureLayer);
+                if (iWorkSpace_bgfw != null)
+                    Marshal.ReleaseComObject(iWorkSpace_bgfw);
                 if (area_MergeFeatureLayer != null)
                     Marshal.ReleaseComObject(area_MergeFeatureLayer);
                 if (erase_VacantLand_FeatureLayer != null)
@@ -1016,9 +1016,9 @@ namespace WpfApp1
         private CustomIDGParm InitData_DLTBGXGC(object pThreadParm)
         {
             IFeatureClass dlbl_FeatureClass = null;
-            IFeatureLayer czcdyd_FeatureLayer = null;
+            IFeatureLayer dltb_FeatureLayer = null;
 
-            IWorkspace iWorkSpace_dltb = null;
+            IWorkspace iWorkSpace_bgfw = null;
             IWorkspaceAPI dltb_iWorkSpaceAPI = null;//检查数据成果库工作空间
             IWorkspaceAPI BGworkSpace = null;
             IWorkspaceAPI zldb_iWorkSpaceAPI = null;
@@ -1035,8 +1035,8 @@ namespace WpfApp1
 
                 IWorkspaceFactory pFWorkSpaceFactory3 = new ShapefileWorkspaceFactoryClass();
 
-                iWorkSpace_dltb = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParengFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
-                IFeatureWorkspace pFWks2 = iWorkSpace_dltb as IFeatureWorkspace;
+                iWorkSpace_bgfw = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParengFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
+                IFeatureWorkspace pFWks2 = iWorkSpace_bgfw as IFeatureWorkspace;
 
                 dlbl_FeatureClass = pFWks2.OpenFeatureClass(ae.FileName.Replace(".shp", ""));
 
@@ -1059,7 +1059,7 @@ namespace WpfApp1
 
                 
                 dltb_iWorkSpaceAPI = new WorkspaceAPI(ae.JCSJPath, WorkspaceTypeEnum.ESRIFILEGDB);
-                czcdyd_FeatureLayer = new FeatureLayerClass { FeatureClass = dltb_iWorkSpaceAPI.OpenFeatureClass("DLTB").FeatureClass };
+                dltb_FeatureLayer = new FeatureLayerClass { FeatureClass = dltb_iWorkSpaceAPI.OpenFeatureClass("DLTB").FeatureClass };
                 DirectoryCopy(SysAppPath.GetCurrentAppPath() + "Template\\" + "BGDB.gdb", ExportPrivewTempFileFolder);
               
                 string BgdglPath = System.IO.Path.Combine(ExportPrivewTempFileFolder, "BGDB.gdb");
@@ -1067,7 +1067,7 @@ namespace WpfApp1
                 BGworkSpace = new WorkspaceAPI(BgdglPath, WorkspaceTypeEnum.ESRIFILEGDB);
 
                 //投影和容差设置
-                GeoDBAPI.SetGeoDatasetSpatialReference(BGworkSpace.CurrentWorkspace, (czcdyd_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
+                GeoDBAPI.SetGeoDatasetSpatialReference(BGworkSpace.CurrentWorkspace, (dltb_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
 
                 DirectoryCopy(SysAppPath.GetCurrentAppPath() + "Template\\" + "ZLDB.gdb", ExportPrivewTempFileFolder);
                 string ZLDBPath = System.IO.Path.Combine(ExportPrivewTempFileFolder, "ZLDB.gdb");
@@ -1076,7 +1076,7 @@ namespace WpfApp1
                 zldb_iWorkSpaceAPI = new WorkspaceAPI(ZLDBPath, WorkspaceTypeEnum.ESRIFILEGDB);
 
                 //投影和容差设置
-                GeoDBAPI.SetGeoDatasetSpatialReference(zldb_iWorkSpaceAPI.CurrentWorkspace, (czcdyd_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
+                GeoDBAPI.SetGeoDatasetSpatialReference(zldb_iWorkSpaceAPI.CurrentWorkspace, (dltb_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
 
                 DirectoryCopy(SysAppPath.GetCurrentAppPath() + "Template\\" + "BGTJ.sqlite", ExportPrivewTempFileFolder);
                 System.IO.File.Copy(SysAppPath.GetCurrentAppPath() + "Template\\" + "BGTJ.sqlite", ExportPrivewTempFileFolder + "\\BGTJ.sqlite", true);
@@ -1088,7 +1088,7 @@ namespace WpfApp1
                 IWorkspaceAPI temptBGDBworkSpace = new WorkspaceAPI(temptBGDB, WorkspaceTypeEnum.ESRIFILEGDB);
 
                 //投影和容差设置
-                GeoDBAPI.SetGeoDatasetSpatialReference(temptBGDBworkSpace.CurrentWorkspace, (czcdyd_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
+                GeoDBAPI.SetGeoDatasetSpatialReference(temptBGDBworkSpace.CurrentWorkspace, (dltb_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
 
                 //图层重塑
                 IFeatureClassAPI tempFeatureClass = new FeatureClassAPI(dlbl_FeatureClass);
@@ -1135,10 +1135,10 @@ namespace WpfApp1
             {
                 if (dlbl_FeatureClass != null)
                     Marshal.ReleaseComObject(dlbl_FeatureClass);
-                if (czcdyd_FeatureLayer != null)
-                    Marshal.ReleaseComObject(czcdyd_FeatureLayer);
-                if (iWorkSpace_dltb != null)
-                    Marshal.ReleaseComObject(iWorkSpace_dltb);
+                if (dltb_FeatureLayer != null)
+                    Marshal.ReleaseComObject(dltb_FeatureLayer);
+                if (iWorkSpace_bgfw != null)
+                    Marshal.ReleaseComObject(iWorkSpace_bgfw);
                 if (dltb_iWorkSpaceAPI != null)
                     dltb_iWorkSpaceAPI.CloseWorkspace(true);
                 if (BGworkSpace != null)
@@ -1156,8 +1156,8 @@ namespace WpfApp1
         {
             IFeatureClass dlbl_FeatureClass = null;
 
-            IFeatureLayer dlbl_FeatureLayer = null;
-            IWorkspace iWorkSpace_dltb = null;
+            IFeatureLayer dltb_FeatureLayer = null;
+            IWorkspace iWorkSpace_bgfw = null;
             IWorkspaceAPI dltb_iWorkSpaceAPI = null;//检查数据成果库工作空间
             IWorkspaceAPI BGworkSpace = null;
             IWorkspaceAPI zldb_iWorkSpaceAPI = null;
@@ -1174,8 +1174,8 @@ namespace WpfApp1
 
                 IWorkspaceFactory pFWorkSpaceFactory3 = new ShapefileWorkspaceFactoryClass();
 
-                iWorkSpace_dltb = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParengFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
-                IFeatureWorkspace pFWks2 = iWorkSpace_dltb as IFeatureWorkspace;
+                iWorkSpace_bgfw = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParengFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
+                IFeatureWorkspace pFWks2 = iWorkSpace_bgfw as IFeatureWorkspace;
 
                 dlbl_FeatureClass = pFWks2.OpenFeatureClass(ae.FileName.Replace(".shp", ""));
 
@@ -1197,13 +1197,13 @@ namespace WpfApp1
                 }
 
                 dltb_iWorkSpaceAPI = new WorkspaceAPI(ae.JCSJPath, WorkspaceTypeEnum.ESRIFILEGDB);
-                dlbl_FeatureLayer = new FeatureLayerClass { FeatureClass = dltb_iWorkSpaceAPI.OpenFeatureClass("DLTB").FeatureClass };
+                dltb_FeatureLayer = new FeatureLayerClass { FeatureClass = dltb_iWorkSpaceAPI.OpenFeatureClass("DLTB").FeatureClass };
                 DirectoryCopy(SysAppPath.GetCurrentAppPath() + "Template\\" + "BGDB.gdb", ExportPrivewTempFileFolder);
                 string BgdglPath = Path.Combine(ExportPrivewTempFileFolder, "BGDB.gdb");
                 BGworkSpace = new WorkspaceAPI(BgdglPath, WorkspaceTypeEnum.ESRIFILEGDB);
 
                 //投影和容差设置
-                GeoDBAPI.SetGeoDatasetSpatialReference(BGworkSpace.CurrentWorkspace, (dlbl_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
+                GeoDBAPI.SetGeoDatasetSpatialReference(BGworkSpace.CurrentWorkspace, (dltb_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
 
                 DirectoryCopy(SysAppPath.GetCurrentAppPath() + "Template\\" + "ZLDB.gdb", ExportPrivewTempFileFolder);
                 string ZLDBPath = Path.Combine(ExportPrivewTempFileFolder, "ZLDB.gdb");
@@ -1211,7 +1211,7 @@ namespace WpfApp1
                 zldb_iWorkSpaceAPI = new WorkspaceAPI(ZLDBPath, WorkspaceTypeEnum.ESRIFILEGDB);
 
                 //投影和容差设置
-                GeoDBAPI.SetGeoDatasetSpatialReference(zldb_iWorkSpaceAPI.CurrentWorkspace, (dlbl_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
+                GeoDBAPI.SetGeoDatasetSpatialReference(zldb_iWorkSpaceAPI.CurrentWorkspace, (dltb_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
 
                 DirectoryCopy(SysAppPath.GetCurrentAppPath() + "Template\\" + "BGTJ.sqlite", ExportPrivewTempFileFolder);
                 System.IO.File.Copy(SysAppPath.GetCurrentAppPath() + "Template\\" + "BGTJ.sqlite", ExportPrivewTempFileFolder + "\\BGTJ.sqlite", true);
@@ -1232,7 +1232,7 @@ namespace WpfApp1
                 IWorkspaceAPI temptBGDBworkSpace = new WorkspaceAPI(temptBGDB, WorkspaceTypeEnum.ESRIFILEGDB);
 
                 //投影和容差设置
-                GeoDBAPI.SetGeoDatasetSpatialReference(temptBGDBworkSpace.CurrentWorkspace, (dlbl_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
+                GeoDBAPI.SetGeoDatasetSpatialReference(temptBGDBworkSpace.CurrentWorkspace, (dltb_FeatureLayer.FeatureClass as IGeoDataset).SpatialReference, 0.0001);
 
                 //图层重塑
                 IFeatureClassAPI tempFeatureClass = new FeatureClassAPI(dlbl_FeatureClass);
@@ -1324,10 +1324,10 @@ namespace WpfApp1
             {
                 if (dlbl_FeatureClass != null)
                     Marshal.ReleaseComObject(dlbl_FeatureClass);
-                if (dlbl_FeatureLayer != null)
-                    Marshal.ReleaseComObject(dlbl_FeatureLayer);
-                if (iWorkSpace_dltb != null)
-                    Marshal.ReleaseComObject(iWorkSpace_dltb);
+                if (dltb_FeatureLayer != null)
+                    Marshal.ReleaseComObject(dltb_FeatureLayer);
+                if (iWorkSpace_bgfw != null)
+                    Marshal.ReleaseComObject(iWorkSpace_bgfw);
                 if (dltb_iWorkSpaceAPI != null)
                     dltb_iWorkSpaceAPI.CloseWorkspace(true);
                 if (BGworkSpace != null)
@@ -1349,8 +1349,8 @@ namespace WpfApp1
                 RepairGeometry repair = new RepairGeometry();
                 repair.in_features = pFc;
                 repair.delete_null = "TRUE";
-                var reslut = ipGp.Execute(repair, null) as IGeoProcessorResult;
-                if (reslut == null || reslut.Status != esriJobStatus.esriJobSucceeded)
+                var result = ipGp.Execute(repair, null) as IGeoProcessorResult;
+                if (result == null || result.Status != esriJobStatus.esriJobSucceeded)
                 {
                     throw new Exception(ReturnMessages(ipGp));
                 }
@@ -1431,11 +1431,11 @@ namespace WpfApp1
                 ProcesHelper.Instance.ProgressHandle = (o) => { };
 
                 // The plugin result is treated as failed whenever it contains "Err".
-                string Reslut = ProcesHelper.Instance.ExeGPForProces2(CustomIDGParm.PressParameter);
+                string pluginResult = ProcesHelper.Instance.ExeGPForProces2(CustomIDGParm.PressParameter);
 
-                if (Reslut.Contains("Err"))
+                if (pluginResult.Contains("Err"))
                 {
-                    CustomIDGParm.ErrorMessage = Reslut;
+                    CustomIDGParm.ErrorMessage = pluginResult;
                 }
                 else
                 {
@@ -1444,9 +1444,9 @@ namespace WpfApp1
                     lock (locObj)
                     {
                         #region 变更统计
-                        StatisticalReportClass ef = new StatisticalReportClass();
+                        StatisticalReportClass report = new StatisticalReportClass();
                         FileInfo fi = new FileInfo(CustomIDGParm.PressParameter.StrProjInfo);
-                        ef.ExcelToDataTable(fi.DirectoryName,CustomIDGParm.analysisExport.JCSJExcelPath, CustomIDGParm.analysisExport.XZQDM);
+                        report.ExcelToDataTable(fi.DirectoryName,CustomIDGParm.analysisExport.JCSJExcelPath, CustomIDGParm.analysisExport.XZQDM);
 
                         string filPath_HZ = CustomIDGParm.analysisExport.OutputExcelPath + "\\县级统计表";
                         if (!Directory.Exists(filPath_HZ))
@@ -1454,9 +1454,9 @@ namespace WpfApp1
                             Directory.CreateDirectory(filPath_HZ);
                         }
 
-                        string sqlLitePath = filPath_HZ + "\\" + "2022(" + CustomIDGParm.analysisExport.XZQDM + ")土地利用现状变更表.xlsx";
+                        string changeTablePath = filPath_HZ + "\\" + "2022(" + CustomIDGParm.analysisExport.XZQDM + ")土地利用现状变更表.xlsx";
                         
-                        ef.ExportTDLYXZBGB(sqlLitePath, CustomIDGParm.analysisExport, fi.DirectoryName);
+                        report.ExportTDLYXZBGB(changeTablePath, CustomIDGParm.analysisExport, fi.DirectoryName);
 
                         #region 耕地流向汇总统计	2023年7月11日14:57:05
                         FileInfo GDLXFi = new FileInfo(CustomIDGParm.analysisExport.OutputExcelPath + "\\2023耕地流向汇总统计表.xlsx");
@@ -1467,7 +1467,7 @@ namespace WpfApp1
                         }
                         //根据统计市州代码，找到所在行，默认第一行
                         int row = 0;
-                        using (FileStream stream = File.Open((GDLXFi as FileInfo).FullName, FileMode.Open, FileAccess.Read))
+                        using (FileStream stream = File.Open(GDLXFi.FullName, FileMode.Open, FileAccess.Read))
                         using (IExcelDataReader reader = ExcelReaderFactory.CreateReader(stream))
                         {
                             DataSet result = reader.AsDataSet();
@@ -1485,9 +1485,9 @@ namespace WpfApp1
                             }
                         }
                         //查询数据
-                        string mdbPath = fi.DirectoryName + "\\BGTJ.sqlite";
+                        string sqlitePath = fi.DirectoryName + "\\BGTJ.sqlite";
 
-                        SqlLiteHelper = RDBFactory.CreateDbHelper("Data Source=" + mdbPath, DatabaseType.SQLite);
+                        SqlLiteHelper = RDBFactory.CreateDbHelper("Data Source=" + sqlitePath, DatabaseType.SQLite);
 
 
                         // Each row yields "<column>-<area sum>". The first part takes changes from
@@ -1644,14 +1644,14 @@ namespace WpfApp1
                         Worksheet sheet = wb.Worksheets[0];
                         foreach (DataRow DR in dt2.Rows)
                         {
-                            //行
-                            int rowindex = ((DR[0]).ToTrim()).Split('-')[0].ToInt();
+                            //列
+                            int columnIndex = DR[0].ToTrim().Split('-')[0].ToInt();
                             //数据
-                            double data = (((DR[0]).ToTrim()).Split('-')[1]).ToDouble();
+                            double data = DR[0].ToTrim().Split('-')[1].ToDouble();
                             Aspose.Cells.Cells cells = sheet.Cells;
                             // The number before "-" is the zero-based column index; the row is the
                             // county's row found above.
-                            cells[row, rowindex].Value = data;
+                            cells[row, columnIndex].Value = data;
                         }
                         wb.Save(GDLXFi.FullName);
 
