@@ -38,7 +38,7 @@ namespace WpfApp1
         /// Iseffective exactly "true". Any read error returns an empty list, which turns off the
         /// mapping in the copy methods.
         /// </summary>
-        private static List<TBLXConvert> TBLXConvert()
+        private static List<TBLXConvert> LoadTBLXConverts()
         {
             List<TBLXConvert> FieldInfoList = new List<TBLXConvert>();
             try
@@ -144,7 +144,7 @@ namespace WpfApp1
 
                 int czcsxm_2 = targetFeatureClass.FindField("czcsxm");
 
-                List<TBLXConvert> tblxConvertColl = TBLXConvert();
+                List<TBLXConvert> tblxConvertColl = LoadTBLXConverts();
                 #endregion
 
                 while ((sourceFeature = sourceFeatureCursor.NextFeature()) != null)
@@ -317,7 +317,7 @@ namespace WpfApp1
 
 
 
-                List<TBLXConvert> tblxConvertColl = TBLXConvert();
+                List<TBLXConvert> tblxConvertColl = LoadTBLXConverts();
                 #endregion
 
                 while ((sourceFeature = sourceFeatureCursor.NextFeature()) != null)
@@ -410,9 +410,9 @@ namespace WpfApp1
                 {
 
 
-                    foreach (KeyValuePair<int, int> filedSet in setFieldDictionary)
+                    foreach (KeyValuePair<int, int> fieldSet in setFieldDictionary)
                     {
-                        createBuffer.set_Value(filedSet.Key, sourceFeature.get_Value(filedSet.Value));
+                        createBuffer.set_Value(fieldSet.Key, sourceFeature.get_Value(fieldSet.Value));
                     }
                     #region 特殊赋值
 

@@ -37,11 +37,11 @@ namespace WpfApp1
     public partial class UserControl1
     {
         /// <summary>
-        /// Writes the matching features to a new shapefile &lt;fileName&gt; in forlder. Fields are
+        /// Writes the matching features to a new shapefile &lt;fileName&gt; in folder. Fields are
         /// renamed to 10 characters and blob and raster fields are dropped; errors are shown and
         /// logged, not rethrown.
         /// </summary>
-        public static void ExportFeaturesToShp(IFeatureClass pSourceFeatureClass, IQueryFilter pQueryFilter, string forlder, string fileName)
+        public static void ExportFeaturesToShp(IFeatureClass pSourceFeatureClass, IQueryFilter pQueryFilter, string folder, string fileName)
         {
             IWorkspaceFactory pToWorkspaceFactory = null;
             IFeatureWorkspace pToWS = null;
@@ -52,16 +52,16 @@ namespace WpfApp1
             int count = 0; ;
             try
             {
-                if (!Directory.Exists(forlder))
+                if (!Directory.Exists(folder))
                 {
-                    Directory.CreateDirectory(forlder);
+                    Directory.CreateDirectory(folder);
                 }
 
                 count = pSourceFeatureClass.FeatureCount(pQueryFilter);
                 pFeatureCursor = pSourceFeatureClass.Search(pQueryFilter, true);
                 //创建工作空间
                 pToWorkspaceFactory = new ShapefileWorkspaceFactory();
-                pToWS = (IFeatureWorkspace)pToWorkspaceFactory.OpenFromFile(forlder, 0);
+                pToWS = (IFeatureWorkspace)pToWorkspaceFactory.OpenFromFile(folder, 0);
 
 
                 IFields toFields = new Fields();
@@ -151,7 +151,7 @@ namespace WpfApp1
                 Dictionary<int, int> toTargetFields = new Dictionary<int, int>();
                 // Passes isGetRequired as true, so required but editable source fields are matched
                 // too; truncated names are then matched to the source fields they came from.
-                GetMatchFieldsDirectory(pSourceFeatureClass, pFeatureClassTo, ref toTargetFields, true);//获取目标要素类与源要素类的匹配字段
+                GetMatchFieldsDictionary(pSourceFeatureClass, pFeatureClassTo, ref toTargetFields, true);//获取目标要素类与源要素类的匹配字段
                 foreach (KeyValuePair<string, int> renamed in renamedFields)
                     toTargetFields[pFeatureClassTo.FindField(renamed.Key)] = renamed.Value;
                 IFeatureBuffer targetFeatureBuffer = pFeatureClassTo.CreateFeatureBuffer();
@@ -227,7 +227,7 @@ namespace WpfApp1
         /// Maps each editable, non-required target field index to a source field of the same name.
         /// Shapefile "SHAPE_Leng" maps to "SHAPE_Length", and OIDCOPY maps to the source object id.
         /// </summary>
-        public static void GetMatchFieldsDirectory(IClass pSourceClass, IClass pTargetClass, ref Dictionary<int, int> dicMatchFields, bool isGetRequired = false)
+        public static void GetMatchFieldsDictionary(IClass pSourceClass, IClass pTargetClass, ref Dictionary<int, int> dicMatchFields, bool isGetRequired = false)
         {
             for (int i = 0; i < pTargetClass.Fields.FieldCount; i++)
             {
@@ -282,7 +282,7 @@ namespace WpfApp1
 
                 try
                 {
-                    DelectDirect(tempFolder);
+                    ClearDirectory(tempFolder);
                 }
 
                 catch

@@ -37,7 +37,7 @@ namespace WpfApp1
         {
             IQueryFilter pFilter = null;
             GPParamClass gpParam = null;
-            List<string> FullNameParemer = new List<string>();
+            List<string> filePaths = new List<string>();
 
             FileInfo fi = null;
             IFeatureClass bgfwFeatureClass = null;//变更范围图斑要素类
@@ -73,7 +73,7 @@ namespace WpfApp1
                 {
                     //获取文件夹及子文件夹下的所有shp文件的全名
                     string[] allfiles = Directory.GetFiles(bgfwFolder, "*.shp", SearchOption.AllDirectories);
-                    FullNameParemer.AddRange(allfiles);
+                    filePaths.AddRange(allfiles);
                     // Returns without showing the loading panel, so an empty folder gives no
                     // message.
                     if (allfiles.Length == 0) return;
@@ -81,7 +81,7 @@ namespace WpfApp1
                     LoadingHelper.ShowLoading(this, "正在处理重叠数据", 0f, 0f);
 
                     //工作空间
-                    fi = new FileInfo(FullNameParemer[0]);
+                    fi = new FileInfo(filePaths[0]);
                     IWorkspaceFactory pFWorkSpaceFactory = new ShapefileWorkspaceFactoryClass();
                     IWorkspace ipWorkspace;
                     ipWorkspace = pFWorkSpaceFactory.OpenFromFile(fi.DirectoryName, 0);
@@ -105,7 +105,7 @@ namespace WpfApp1
                         // silently and the template copy then overwrites what it can.
                         try
                         {
-                            DelectDirect(afterTreatmentFolder);
+                            ClearDirectory(afterTreatmentFolder);
                         }
                         catch (Exception ex) { }
                     }
@@ -218,10 +218,10 @@ namespace WpfApp1
                 LoadingHelper.ShowLoading(this, "正在进行拆分...", 0f, 0f);
 
 
-                List<string> FullNameParemer = new List<string>();
+                List<string> filePaths = new List<string>();
                 //获取shp文件
                 string[] allfiles = Directory.GetFiles(bgfwpath.Text, "*.shp", SearchOption.AllDirectories);
-                FullNameParemer.AddRange(allfiles);
+                filePaths.AddRange(allfiles);
                 if (allfiles.Length == 0)
                 {
                     LoadingHelper.CloseLoading(this);
@@ -230,7 +230,7 @@ namespace WpfApp1
                 }
 
                 //工作空间
-                FileInfo fi = new FileInfo(FullNameParemer[0]);
+                FileInfo fi = new FileInfo(filePaths[0]);
                 IWorkspaceFactory pFWorkSpaceFactory = new ShapefileWorkspaceFactoryClass();
                 IWorkspace ipWorkspace;
                 ipWorkspace = pFWorkSpaceFactory.OpenFromFile(fi.DirectoryName, 0);
@@ -249,7 +249,7 @@ namespace WpfApp1
                     {
                         // Clears any earlier export for this county first; failures are ignored
                         // and the shapefile creation below may then fail on an existing name.
-                        DelectDirect(folder);
+                        ClearDirectory(folder);
                     }
                     catch
                     {

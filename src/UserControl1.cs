@@ -128,7 +128,7 @@ namespace WpfApp1
             ListData = new List<AnalysisExport>();
 
             IFeatureClass ifc = null;
-            List<string> FullNameParemer = new List<string>();
+            List<string> filePaths = new List<string>();
             FileInfo fi = null;
             List<string> YuJieXZQDM = new List<string>();
 
@@ -156,7 +156,7 @@ namespace WpfApp1
                     foreach (string xzqdm in YuJieXZQDM)
                     {
                         var adExport = new AnalysisExport();
-                        adExport.ParengFolder = afterTreatmentFolder;
+                        adExport.ParentFolder = afterTreatmentFolder;
                         adExport.FileName = "AfterTreatment";
                         adExport.IsChecked = false;
                         adExport.XZQDM = xzqdm;
@@ -176,10 +176,10 @@ namespace WpfApp1
                 {
                     //获取文件夹及子文件夹下的所有shp文件的全名
                     allfiles = Directory.GetFiles(dirPath, "*.shp", SearchOption.AllDirectories);
-                    FullNameParemer.AddRange(allfiles);
+                    filePaths.AddRange(allfiles);
                     if (allfiles.Length == 0) return;
 
-                    fi = new FileInfo(FullNameParemer[0]);
+                    fi = new FileInfo(filePaths[0]);
                     IWorkspaceFactory pFWorkSpaceFactory3 = new ShapefileWorkspaceFactoryClass();
                     IWorkspace ipWorkspace;
                     ipWorkspace = pFWorkSpaceFactory3.OpenFromFile(fi.DirectoryName, 0);
@@ -193,7 +193,7 @@ namespace WpfApp1
                     foreach (string xzqdm in YuJieXZQDM)
                     {
                         var adExport = new AnalysisExport();
-                        adExport.ParengFolder = fi.DirectoryName;
+                        adExport.ParentFolder = fi.DirectoryName;
                         adExport.FileName = fi.Name;
                         adExport.IsChecked = false;
                         adExport.XZQDM = xzqdm;
@@ -210,13 +210,13 @@ namespace WpfApp1
                     }
                 }
 
-                FullNameParemer.Clear();
+                filePaths.Clear();
                 // Per-county workbooks are matched by name: "(" is removed and the first six
                 // characters must equal the county code, e.g. "(500101)土地利用现状分类面积汇总表.xlsx" matches
                 // 500101. A name shorter than six characters throws and aborts the scan.
                 allfiles = Directory.GetFiles(dirPath, "*土地利用现状分类面积汇总表.xlsx", SearchOption.AllDirectories);
-                FullNameParemer.AddRange(allfiles);
-                foreach (string filePath in FullNameParemer)
+                filePaths.AddRange(allfiles);
+                foreach (string filePath in filePaths)
                 {
                     fi = new FileInfo(filePath);
                     var ae = ListData.Find(x => x.XZQDM == fi.Name.Replace("(", "").Substring(0, 6));
@@ -229,18 +229,18 @@ namespace WpfApp1
 
 
 
-                FullNameParemer.Clear();
+                filePaths.Clear();
                 // A single combined workbook is also accepted; it applies only when exactly one
                 // such file exists.
                 allfiles = Directory.GetFiles(dirPath, "土地利用现状分类面积汇总表*.xlsx", SearchOption.AllDirectories);
-                FullNameParemer.AddRange(allfiles);
+                filePaths.AddRange(allfiles);
 
 
-                if (FullNameParemer.Count == 1)
+                if (filePaths.Count == 1)
                 {
                     try
                     {
-                        FileInfo summaryFile = new FileInfo(FullNameParemer[0]);
+                        FileInfo summaryFile = new FileInfo(filePaths[0]);
 
                         using (var stream = File.Open(summaryFile.FullName, FileMode.Open, FileAccess.Read))
                         {
@@ -277,10 +277,10 @@ namespace WpfApp1
                     }
                 }
 
-                FullNameParemer.Clear();
+                filePaths.Clear();
                 string[] alldirs = Directory.GetDirectories(dirPath, "*.gdb", SearchOption.AllDirectories);
-                FullNameParemer.AddRange(alldirs);
-                foreach (string filePath in FullNameParemer)
+                filePaths.AddRange(alldirs);
+                foreach (string filePath in filePaths)
                 {
                     fi  = new FileInfo(filePath);
                     // A base gdb folder matches when its name begins with the six-digit county
@@ -318,16 +318,16 @@ namespace WpfApp1
             DirectoryInfo dir = new DirectoryInfo(dirPath);
             try
             {
-                List<string> FullNameParemer = new List<string>();
+                List<string> filePaths = new List<string>();
                 //获取文件夹及子文件夹下的所有shp文件的全名
                 string[] allfiles = Directory.GetFiles(dirPath, "*.shp", SearchOption.AllDirectories);
-                FullNameParemer.AddRange(allfiles);
+                filePaths.AddRange(allfiles);
 
-                foreach (string filePath in FullNameParemer)
+                foreach (string filePath in filePaths)
                 {
                     FileInfo fi = new FileInfo(filePath);
                     var adExport = new AnalysisExport();
-                    adExport.ParengFolder = fi.DirectoryName;
+                    adExport.ParentFolder = fi.DirectoryName;
                     adExport.FileName = fi.Name;
                     // Shapefile paths never end in .gdb, so the size always comes from the file
                     // length, e.g. 3,145,728 bytes gives "3MB".
@@ -375,12 +375,12 @@ namespace WpfApp1
 
                     ListData.Add(adExport);
                 }
-                FullNameParemer.Clear();
+                filePaths.Clear();
                 allfiles = Directory.GetFiles(dirPath, "*土地利用现状分类面积汇总表.xlsx", SearchOption.AllDirectories);
-                FullNameParemer.AddRange(allfiles);
+                filePaths.AddRange(allfiles);
 
 
-                foreach (string filePath in FullNameParemer)
+                foreach (string filePath in filePaths)
                 {
                     FileInfo fi = new FileInfo(filePath);
                     var ae = ListData.Find(x => x.XZQDM == fi.Name.Replace("(", "").Substring(0, 6));
@@ -393,16 +393,16 @@ namespace WpfApp1
 
 
 
-                FullNameParemer.Clear();
+                filePaths.Clear();
                 allfiles = Directory.GetFiles(dirPath, "土地利用现状分类面积汇总表*.xlsx", SearchOption.AllDirectories);
-                FullNameParemer.AddRange(allfiles);
+                filePaths.AddRange(allfiles);
 
 
-                if (FullNameParemer.Count == 1)
+                if (filePaths.Count == 1)
                 {
                     try
                     {
-                        FileInfo summaryFile = new FileInfo(FullNameParemer[0]);
+                        FileInfo summaryFile = new FileInfo(filePaths[0]);
 
                         using (var stream = File.Open(summaryFile.FullName, FileMode.Open, FileAccess.Read))
                         {
@@ -436,10 +436,10 @@ namespace WpfApp1
                     }
                 }
 
-                FullNameParemer.Clear();
+                filePaths.Clear();
                 string[] alldirs = Directory.GetDirectories(dirPath, "*.gdb", SearchOption.AllDirectories);
-                FullNameParemer.AddRange(alldirs);
-                foreach (string filePath in FullNameParemer)
+                filePaths.AddRange(alldirs);
+                foreach (string filePath in filePaths)
                 {
                     FileInfo fi = new FileInfo(filePath);
                     var ae = ListData.Find(x => x.XZQDM == fi.Name.Substring(0, 6));
@@ -628,11 +628,11 @@ namespace WpfApp1
                         CustomIDGParm param = null;
 
                         // Runs on the UI thread and may return null when the county has no change
-                        // features; ExecuteBG then returns at once and ComplateCallBack leaves the
+                        // features; ExecuteBG then returns at once and CompleteCallBack leaves the
                         // status as is.
                         param = DLTBGXGC.IsChecked == true ? InitData_DLTBGXGC(threadParm) : DLTBGX.IsChecked == true ? InitData_DLTBGX(threadParm) : InitData(threadParm);
                         item.Prompt = "正在分析……";
-                        ThreadManager.Instance.QueueUserWorkItem(ExecuteBG, param, ComplateCallBack, 10000);
+                        ThreadManager.Instance.QueueUserWorkItem(ExecuteBG, param, CompleteCallBack, 10000);
                         Count++;
 
                         // Up to ProcessorCount - 2 items are queued before throttling; on machines
@@ -682,7 +682,7 @@ namespace WpfApp1
         /// Copies the work item's outcome text ("完成" or the plugin error) into the row's status
         /// column.
         /// </summary>
-        public void ComplateCallBack(object obj)
+        public void CompleteCallBack(object obj)
         {
             try
             {
@@ -735,7 +735,7 @@ namespace WpfApp1
 
                 IWorkspaceFactory pFWorkSpaceFactory3 = new ShapefileWorkspaceFactoryClass();
 
-                iWorkSpace_bgfw = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParengFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
+                iWorkSpace_bgfw = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParentFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParentFolder, 0);
                 IFeatureWorkspace pFWks2 = iWorkSpace_bgfw as IFeatureWorkspace;
 
                 dlbl_FeatureClass = pFWks2.OpenFeatureClass(ae.FileName.Replace(".shp", ""));
@@ -758,7 +758,7 @@ namespace WpfApp1
                     {
                         // Clearing a previous run is best effort; template copies below overwrite
                         // with overwrite set to true.
-                        DelectDirect(ExportPrivewTempFileFolder);
+                        ClearDirectory(ExportPrivewTempFileFolder);
                     }
                     catch (Exception ex) { }
                 }
@@ -1035,7 +1035,7 @@ namespace WpfApp1
 
                 IWorkspaceFactory pFWorkSpaceFactory3 = new ShapefileWorkspaceFactoryClass();
 
-                iWorkSpace_bgfw = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParengFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
+                iWorkSpace_bgfw = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParentFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParentFolder, 0);
                 IFeatureWorkspace pFWks2 = iWorkSpace_bgfw as IFeatureWorkspace;
 
                 dlbl_FeatureClass = pFWks2.OpenFeatureClass(ae.FileName.Replace(".shp", ""));
@@ -1052,7 +1052,7 @@ namespace WpfApp1
                 {
                     try
                     {
-                        DelectDirect(ExportPrivewTempFileFolder);
+                        ClearDirectory(ExportPrivewTempFileFolder);
                     }
                     catch (Exception ex) { }
                 }
@@ -1174,7 +1174,7 @@ namespace WpfApp1
 
                 IWorkspaceFactory pFWorkSpaceFactory3 = new ShapefileWorkspaceFactoryClass();
 
-                iWorkSpace_bgfw = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParengFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParengFolder, 0);
+                iWorkSpace_bgfw = ae.ResultType == "gdb" ? new WorkspaceAPI(ae.ParentFolder, WorkspaceTypeEnum.ESRIFILEGDB).CurrentWorkspace : pFWorkSpaceFactory3.OpenFromFile(ae.ParentFolder, 0);
                 IFeatureWorkspace pFWks2 = iWorkSpace_bgfw as IFeatureWorkspace;
 
                 dlbl_FeatureClass = pFWks2.OpenFeatureClass(ae.FileName.Replace(".shp", ""));
@@ -1191,7 +1191,7 @@ namespace WpfApp1
                 {
                     try
                     {
-                        DelectDirect(ExportPrivewTempFileFolder);
+                        ClearDirectory(ExportPrivewTempFileFolder);
                     }
                     catch (Exception ex) { }
                 }
@@ -1840,7 +1840,7 @@ namespace WpfApp1
         /// 删除文件夹里的所有文件、文件夹
         /// </summary>
         /// <param name="srcPath">文件路径</param>
-        public virtual void DelectDirect(string srcPath)
+        public virtual void ClearDirectory(string srcPath)
         {
             try
             {

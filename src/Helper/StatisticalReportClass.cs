@@ -261,7 +261,7 @@ select case when BGQCZCSXM='空' then BGQDLBM else BGQCZCSXM end bgq,case when B
                     {
                         DataSet dataSet = reader.AsDataSet();
                         dic = dataSet.Tables[0];
-                        Dictionary<string, string> dics = Get_Colunms(dic);
+                        Dictionary<string, string> dics = GetColumns(dic);
                         // The table is dropped and recreated on every import, so it only ever
                         // holds the latest spreadsheet. All columns are Varchar, named by the
                         // reader's column names in lower case.
@@ -340,7 +340,7 @@ select case when BGQCZCSXM='空' then BGQDLBM else BGQCZCSXM end bgq,case when B
         /// Every column is mapped to Varchar, keyed by its name. Duplicate names would throw from
         /// Dictionary.Add.
         /// </summary>
-        public static Dictionary<string, string> Get_Colunms(DataTable dic)
+        public static Dictionary<string, string> GetColumns(DataTable dic)
         {
             Dictionary<string, string> dics = new Dictionary<string, string>();
             foreach (DataColumn dr in dic.Columns)

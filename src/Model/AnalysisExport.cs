@@ -12,7 +12,7 @@ namespace WpfApp1.Model
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public string ParengFolder { get; set; }
+        public string ParentFolder { get; set; }
         public string FileName { get; set; }
         public string FileSize { get; set; }
         public string XZQDM { get; set; }
