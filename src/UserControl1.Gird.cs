@@ -49,7 +49,7 @@ namespace WpfApp1
             IFeatureClass pFeatureClassTo = null;
             IFeatureCursor pFeatureClassToCursor = null;
 
-            int count = 0; ;
+            int count = 0;
             try
             {
                 if (!Directory.Exists(folder))

@@ -65,7 +65,7 @@ namespace WpfApp1
                     if (MessageHelper.ShowYesNoAndTips("已存在去重数据,是否重新生成去重数据.") != System.Windows.Forms.DialogResult.Yes)
                     {
                         Overlap_AfterTreatment= bgfwFolder + "\\去重数据\\BGDB.gdb\\AfterTreatment";
-                        return; ;
+                        return;
                     }
                 }
 
@@ -83,8 +83,7 @@ namespace WpfApp1
                     //工作空间
                     fi = new FileInfo(filePaths[0]);
                     IWorkspaceFactory pFWorkSpaceFactory = new ShapefileWorkspaceFactoryClass();
-                    IWorkspace ipWorkspace;
-                    ipWorkspace = pFWorkSpaceFactory.OpenFromFile(fi.DirectoryName, 0);
+                    IWorkspace ipWorkspace = pFWorkSpaceFactory.OpenFromFile(fi.DirectoryName, 0);
                     IFeatureWorkspace pFWks = ipWorkspace as IFeatureWorkspace;
                     bgfwFeatureClass = pFWks.OpenFeatureClass(fi.Name.Replace(".shp", ""));
 
@@ -139,7 +138,7 @@ namespace WpfApp1
                     bgfwFc.FcToFc(sjdrly2.FeatureClass, pFilter, true);
 
                     pLayer = null;
-                    GPParamClass o_ipGPParam = new GPParamClass()
+                    gpParam = new GPParamClass()
                     {
                         FirstFeatureLayer = new FeatureLayerClass { FeatureClass = sjdrly1.FeatureClass, Name = "sjdrly1" },
                         SecondFeatureLayer = new FeatureLayerClass { FeatureClass = sjdrly2.FeatureClass, Name = "sjdrly2" },
@@ -147,7 +146,6 @@ namespace WpfApp1
                         IsGetOutPutFeature = true,
                         GPType = EnumGPType.ErasekIENBgfw
                     };
-                    gpParam = o_ipGPParam;
                     // pLayer receives the erase output and becomes the input of the dissolve
                     // below.
                     GPHelper.Instance.ExeGPForProces(gpParam, ref pLayer);
@@ -232,8 +230,7 @@ namespace WpfApp1
                 //工作空间
                 FileInfo fi = new FileInfo(filePaths[0]);
                 IWorkspaceFactory pFWorkSpaceFactory = new ShapefileWorkspaceFactoryClass();
-                IWorkspace ipWorkspace;
-                ipWorkspace = pFWorkSpaceFactory.OpenFromFile(fi.DirectoryName, 0);
+                IWorkspace ipWorkspace = pFWorkSpaceFactory.OpenFromFile(fi.DirectoryName, 0);
                 iWorkSpace_bgfw = ipWorkspace;
                 dlbl_FeatureClass = (iWorkSpace_bgfw as IFeatureWorkspace).OpenFeatureClass(fi.Name.Replace(".shp", ""));
                 if (dlbl_FeatureClass == null) return;

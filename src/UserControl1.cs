@@ -181,8 +181,7 @@ namespace WpfApp1
 
                     fi = new FileInfo(filePaths[0]);
                     IWorkspaceFactory pFWorkSpaceFactory3 = new ShapefileWorkspaceFactoryClass();
-                    IWorkspace ipWorkspace;
-                    ipWorkspace = pFWorkSpaceFactory3.OpenFromFile(fi.DirectoryName, 0);
+                    IWorkspace ipWorkspace = pFWorkSpaceFactory3.OpenFromFile(fi.DirectoryName, 0);
                     IFeatureWorkspace pFWks2 = ipWorkspace as IFeatureWorkspace;
                     ifc = pFWks2.OpenFeatureClass(fi.Name.Replace(".shp", ""));
                     if (ifc == null) return;
@@ -625,12 +624,10 @@ namespace WpfApp1
                             ThreadName = item.XZQDM,
                             analysisExport = item,
                         };
-                        CustomIDGParm param = null;
-
                         // Runs on the UI thread and may return null when the county has no change
                         // features; ExecuteBG then returns at once and CompleteCallBack leaves the
                         // status as is.
-                        param = DLTBGXGC.IsChecked == true ? InitData_DLTBGXGC(threadParm) : DLTBGX.IsChecked == true ? InitData_DLTBGX(threadParm) : InitData(threadParm);
+                        CustomIDGParm param = DLTBGXGC.IsChecked == true ? InitData_DLTBGXGC(threadParm) : DLTBGX.IsChecked == true ? InitData_DLTBGX(threadParm) : InitData(threadParm);
                         item.Prompt = "正在分析……";
                         ThreadManager.Instance.QueueUserWorkItem(ExecuteBG, param, CompleteCallBack, 10000);
                         Count++;
@@ -842,7 +839,7 @@ namespace WpfApp1
                     RepairGeo(createTempFeatureClass2.FeatureClass);
 
 
-                    GPParamClass o_ipGPParam = new GPParamClass()
+                    gpParam = new GPParamClass()
                     {
                         FirstFeatureLayer = new FeatureLayerClass { FeatureClass = createTempFeatureClass1.FeatureClass, Name = "sjdrly1" },
                         SecondFeatureLayer = new FeatureLayerClass { FeatureClass = createTempFeatureClass2.FeatureClass, Name = "sjdrly2" },
@@ -851,7 +848,6 @@ namespace WpfApp1
                         GPType = EnumGPType.unionGP
                     };
 
-                    gpParam = o_ipGPParam;
                     // The union is run with a 0.0001 tolerance; its dissolved output then replaces
                     // dlbl_FeatureClass as the source for the rest of this method.
                     GeoprocessorHelper.UnionAnalysis(gpParam, ref area_MergeFeatureLayer, "0.0001");
@@ -943,7 +939,7 @@ namespace WpfApp1
                     return null;
 
                 CustomIDGParm param = new CustomIDGParm();
-                Kingo.PluginServiceInterface.Model.IDGParameter parameter = new Kingo.PluginServiceInterface.Model.IDGParameter();
+                IDGParameter parameter = new IDGParameter();
                 ProjectInfo pProj = new ProjectInfo();
 
                 pProj.CODE = ae.XZQDM;
@@ -1023,7 +1019,6 @@ namespace WpfApp1
             IWorkspaceAPI BGworkSpace = null;
             IWorkspaceAPI zldb_iWorkSpaceAPI = null;
 
-            IQueryFilter iQueryFilter = new QueryFilterClass();
 
             try
             {
@@ -1098,7 +1093,7 @@ namespace WpfApp1
                 tempFeatureClass.FcToFc(DLTBGXGC.FeatureClass, new QueryFilterClass { WhereClause = "xzqdm='" + EscapeQuote(ae.XZQDM) + "'" }, true);
 
                 CustomIDGParm param = new CustomIDGParm();
-                Kingo.PluginServiceInterface.Model.IDGParameter parameter = new Kingo.PluginServiceInterface.Model.IDGParameter();
+                IDGParameter parameter = new IDGParameter();
                 ProjectInfo pProj = new ProjectInfo();
 
                 pProj.CODE = ae.XZQDM;
@@ -1162,7 +1157,6 @@ namespace WpfApp1
             IWorkspaceAPI BGworkSpace = null;
             IWorkspaceAPI zldb_iWorkSpaceAPI = null;
           
-            IQueryFilter iQueryFilter = new QueryFilterClass();
 
             try
             {
@@ -1286,7 +1280,7 @@ namespace WpfApp1
                 DLTBBG.CloseFeatureClass();
 
                 CustomIDGParm param = new CustomIDGParm();
-                Kingo.PluginServiceInterface.Model.IDGParameter parameter = new Kingo.PluginServiceInterface.Model.IDGParameter();
+                IDGParameter parameter = new IDGParameter();
                 ProjectInfo pProj = new ProjectInfo();
 
                 pProj.CODE = ae.XZQDM;
@@ -1353,10 +1347,6 @@ namespace WpfApp1
                 if (result == null || result.Status != esriJobStatus.esriJobSucceeded)
                 {
                     throw new Exception(ReturnMessages(ipGp));
-                }
-                else
-                {
-                    string Message = ReturnMessages(ipGp);
                 }
             }
             catch (Exception ex)
@@ -1736,7 +1726,7 @@ namespace WpfApp1
                 if (this.ListData != null && this.ListData.Count > 0)
                 {
                     // An unchecked or indeterminate header box clears every row.
-                    bool check = (sender as DevExpress.Xpf.Editors.CheckEdit).IsChecked != null && bool.Parse((sender as DevExpress.Xpf.Editors.CheckEdit).IsChecked.Value.ToString());
+                    bool check = (sender as DevExpress.Xpf.Editors.CheckEdit).IsChecked == true;
 
                     this.ListData.ForEach(o => o.IsChecked = check);
                 }
@@ -1759,9 +1749,8 @@ namespace WpfApp1
             {
                 List<string> uniqueValues = new List<string>();
                 IQueryFilter queryFilter = new QueryFilterClass();
-                IFeatureCursor featureCursor = null;
                 queryFilter.SubFields = fieldName;
-                featureCursor = featureClass.Search(queryFilter, true);
+                IFeatureCursor featureCursor = featureClass.Search(queryFilter, true);
                 IDataStatistics dataStatistics = new DataStatisticsClass(); //设置用于获取唯一值的属性字段
                 dataStatistics.Field = fieldName;
                 dataStatistics.Cursor = (ICursor)featureCursor;//设置游标：游标中所有记录集都是用于获取唯一值
@@ -1770,8 +1759,7 @@ namespace WpfApp1
 
                 while (enumeratorAssociateID.MoveNext())
                 {
-                    object strLayerValue = enumeratorAssociateID.Current;
-                    uniqueValues.Add(strLayerValue.ToString());
+                    uniqueValues.Add(enumeratorAssociateID.Current.ToString());
                 }
                 Marshal.ReleaseComObject(featureCursor);
 

@@ -180,7 +180,7 @@ namespace WpfApp1.Helper
             // The return value is always read back from the cell as a double, whatever was stored
             // in value earlier. After a successful evaluation this is the rounded result written
             // above.
-            return value = cell.Value.ToDouble();
+            return cell.Value.ToDouble();
         }
 
 
@@ -215,7 +215,7 @@ namespace WpfApp1.Helper
                         // Only formula cells whose address was read as numeric are replaced; a
                         // formula giving text, a boolean or an error stays. After this loop the
                         // workbook holds fixed values in place of the numeric formulas.
-                        c.Value = kvs.Where(p => p.Key == c.Name).Select(p => p.Value).FirstOrDefault();
+                        c.Value = kvs[c.Name];
                     }
                 }
 
@@ -291,7 +291,7 @@ namespace WpfApp1.Helper
                              *   Numeric   0  
                              *   String    1 */
                             //==0为内容为数值,==2为内容为函数
-                            if (e.Evaluate(item).CellType == CellType.Numeric || e.Evaluate(item).CellType == CellType.Formula)
+                            if (cellValue.CellType == CellType.Numeric || cellValue.CellType == CellType.Formula)
                             {
                                 // Cell addresses are unique within one sheet, so Add never sees a
                                 // duplicate key. The keys are A1-style addresses, matched against

@@ -19,7 +19,6 @@ namespace WpfApp1.Helper
         public bool ExportTDLYXZBGB(string saveCurrentPath, AnalysisExport analysisExport, string temppath)
         {
             IRDBHelper rdbHelper = null;
-            string sql = string.Empty;
 
             System.IO.FileInfo finfo = new System.IO.FileInfo(analysisExport.JCSJExcelName);
             string tableName = "土地利用现状分类面积汇总表";
