@@ -244,7 +244,7 @@ namespace WpfApp1.Helper
             IWorkbook workbook;
             List<ICell> ListCells = null; //一行中的所有单元格
             IRow row = null;//一行
-            //1.统一使用NPOI读取
+            //统一使用NPOI读取
             Dictionary<string, double> keyValues = new Dictionary<string, double>();
             try
             {
@@ -272,7 +272,7 @@ namespace WpfApp1.Helper
 
                         foreach (ICell item in ListCells)
                         {
-                            //2.1、计算单元格的值
+                            //计算单元格的值
 
                             CellValue cellValue = e.Evaluate(item);
                             // After evaluation, a cell that held a formula reports the type of its
